@@ -127,7 +127,7 @@ namespace CardReaders
                                     if (responseApdu.HasData)
                                     {
                                         var cardCode = responseApdu.GetData();
-                                        RaiseCodeCaptured(new Cards.MifareCard(cardCode, Cards.CardType.Mifare));
+                                        RaiseCodeCaptured(new Cards.MifareCard(cardCode, Cards.CardType.MIFARE));
                                         break;
                                     }
                                 }

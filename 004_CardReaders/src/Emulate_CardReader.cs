@@ -4,6 +4,8 @@ namespace CardReaders
 {
     public class Emulate_CardReader : CardReader
     {
+        private static readonly Logger _logger;
+
         static Emulate_CardReader()
         {
             _logger = LogManager.GetCurrentClassLogger();

@@ -156,7 +156,7 @@ namespace CardReaders
             
             Array.Copy(data, 5, cardData, 0, length);
 
-            RaiseCodeCaptured(new MifareCard(cardData, CardType.MifareClassic));
+            RaiseCodeCaptured(new MifareCard(cardData, CardType.MIFARE_CLASSIC));
             // Capture stops after one card, so each GetCardCode call yields at most one code.
             Cancel();
         }

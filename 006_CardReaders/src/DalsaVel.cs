@@ -121,7 +121,7 @@ namespace CardReaders
                 messsage[6],
                 messsage[7]
             };
-            RaiseCodeCaptured(new RfidCard(cardId, CardType.Wiegang));
+            RaiseCodeCaptured(new RfidCard(cardId, CardType.EM_MARINE));
             // Each successful read ends the capture; one GetCardCode call yields at most one card.
             Cancel();
         }

@@ -134,7 +134,7 @@ namespace CardReaders
             if (ironLogicString.Contains("Mifare") && ironLogicString.Contains("1K"))
             {
                 var cardCodes = ParseIronlogicMifareClassic(ironLogicString);
-                RaiseCodeCaptured(new MifareCard(cardCodes, CardType.MIFARE_1K));
+                RaiseCodeCaptured(new MifareCard(cardCodes, CardType.MIFARE_CLASSIC_1K));
 
                 Cancel();
             }
