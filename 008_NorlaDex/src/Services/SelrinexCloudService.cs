@@ -1,8 +1,5 @@
 using BiometricScanners;
 using CardReaders;
-using Common;
-using Common.Exceptions.Rest;
-using Common.ExtUtilits;
 using NLog;
 using System;
 using System.Collections.Generic;

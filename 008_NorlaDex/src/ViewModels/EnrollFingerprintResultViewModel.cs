@@ -16,7 +16,7 @@ namespace NorlaDex.ViewModels {
 
     /// <summary>
     /// Result page for a fingerprint enroll. It rates the template quality and allows sending only
-    /// when the result is Done.
+    /// when the result is SUCCESS.
     /// </summary>
     public class EnrollFingerprintResultViewModel : ObservableObject, IPageViewModel {
 
@@ -27,7 +27,7 @@ namespace NorlaDex.ViewModels {
 
         private bool _isSendToServerExecutes = false;
         private EnrollmentCompletedEventArgs _enrollmentCompletedEventArgs;
-        private EnrollmentResult _enrollmentResult = EnrollmentResult.Cancelled;
+        private EnrollmentResult _enrollmentResult = EnrollmentResult.FAIL;
 
         private ICommand _restartEnrollFingerprintCommand;
         private ICommand _sendToServerEnrolledFingerprintCommand;
@@ -85,7 +85,7 @@ namespace NorlaDex.ViewModels {
 
         public bool IsSuccessEnrollment {
             get {
-                return this._enrollmentResult == EnrollmentResult.Done;
+                return this._enrollmentResult == EnrollmentResult.SUCCESS;
             }
             private set {
                 OnPropertyChanged("IsSuccessEnrollment");

@@ -1,0 +1,9 @@
+namespace NorlaDex.Models
+{
+    public enum ApplicationSettingsMessages
+    {
+        EMPTY,
+        SAVED,
+        SAVE_ERROR
+    }
+}

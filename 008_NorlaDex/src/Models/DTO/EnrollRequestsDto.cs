@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace NorlaDex.Models.DTO
+{
+    public class EnrollRequestsDto
+    {
+        public IList<EnrollRequestDto> Enrolls { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace NorlaDex.Models.DTO
+{
+    public enum EnrollType
+    {
+        FINGERPRINT,
+        RFID
+    }
+}

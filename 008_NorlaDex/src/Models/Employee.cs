@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+
+namespace NorlaDex.Models
+{
+    /// <summary>
+    /// An employee as the device shows it, with the cards and fingerprints the cloud holds.
+    /// </summary>
+    public class Employee
+    {
+        public Guid Id { get; set; }
+        public Guid GroupId { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string MiddleName { get; set; }
+        public IList<EmployeeFingerprint> Fingerprints { get; set; } = new List<EmployeeFingerprint>();
+        public IList<EmployeeCard> Cards { get; set; } = new List<EmployeeCard>();
+
+        public string FullName
+        {
+            get { return string.Join(" ", new[] { LastName, FirstName, MiddleName }).Trim(); }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace NorlaDex.Models
+{
+    public class EmployeeGroup
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+    }
+}
