@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace NorlaDex.Views
+{
+    public partial class EnrollFingerprintResultView : UserControl
+    {
+        public EnrollFingerprintResultView()
+        {
+            InitializeComponent();
+        }
+    }
+}

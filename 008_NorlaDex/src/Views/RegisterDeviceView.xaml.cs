@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace NorlaDex.Views
+{
+    public partial class RegisterDeviceView : UserControl
+    {
+        public RegisterDeviceView()
+        {
+            InitializeComponent();
+        }
+    }
+}
