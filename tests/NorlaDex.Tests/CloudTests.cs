@@ -43,11 +43,13 @@ namespace NorlaDex.Tests
         {
             Url = "http://127.0.0.1:" + FreePort();
             var dll = Directory.GetFiles(Path.Combine(RepositoryRoot(), "stubs", "Cloud", "bin"), "Cloud.dll", SearchOption.AllDirectories).First();
-            _cloud = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" --urls " + Url)
+            var start = new ProcessStartInfo("dotnet", "\"" + dll + "\" --urls " + Url)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
-            });
+            };
+            start.EnvironmentVariables["CLOUD_HEARTBEAT_MS"] = "500";
+            _cloud = Process.Start(start);
             _cloud.OutputDataReceived += (s, e) => Output.Enqueue(e.Data);
             _cloud.BeginOutputReadLine();
             WaitUntil(() => Output.Any(line => line != null && line.Contains("Now listening")), 60000);
@@ -282,6 +284,7 @@ namespace NorlaDex.Tests
                 Assert.False((bool)AskCloud(verify + "rfid")["result"]);
                 Assert.True((bool)AskCloud(verify + "finger")["result"]);
                 Assert.Contains("VERIFY_EMPLOYEE_BY_RFID", taskbar.Shown);
+                WaitUntil(() => _cloud.Output.Any(line => line != null && line.Contains("heart-beat from " + deviceName)));
             }
             finally
             {
