@@ -18,8 +18,8 @@ namespace CardReaders
         }
 
         /// <summary>
-        /// Unlisted types, including UNKNOWN and MIFARE_CLASSIC_1K, fall to the default branch and
-        /// become EM_MARINE proximity cards.
+        /// Unlisted types, including UNKNOWN, fall to the default branch and become EM_MARINE
+        /// proximity cards.
         /// </summary>
         public static ICard CreateCard(byte[] cardCode, CardType cardType)
         {
@@ -30,6 +30,7 @@ namespace CardReaders
                     card = new RfidCard(cardCode, cardType);
                     break;
                 case CardType.MIFARE_CLASSIC:
+                case CardType.MIFARE_CLASSIC_1K:
                 case CardType.MIFARE_PLUS:
                 case CardType.MIFARE:
                     card = new MifareCard(cardCode, cardType);

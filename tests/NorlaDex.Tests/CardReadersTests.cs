@@ -45,7 +45,8 @@ namespace NorlaDex.Tests
         {
             Assert.Equal("007,00300", Utilits.CodeToString(new byte[] { 0x07, 0x01, 0x2C }, CardType.EM_MARINE));
             Assert.Equal("04A1B2C3", Utilits.CodeToString(new byte[] { 0x04, 0xA1, 0xB2, 0xC3 }, CardType.MIFARE));
-            var unlisted = Utilits.CreateCard(new byte[] { 0xFF, 0xFF, 0xFF }, CardType.MIFARE_CLASSIC_1K);
+            Assert.Equal("5A11C309", Utilits.CodeToString(new byte[] { 0x5A, 0x11, 0xC3, 0x09 }, CardType.MIFARE_CLASSIC_1K));
+            var unlisted = Utilits.CreateCard(new byte[] { 0xFF, 0xFF, 0xFF }, CardType.UNKNOWN);
             Assert.IsType<RfidCard>(unlisted);
             Assert.Equal(CardType.EM_MARINE, unlisted.Type);
             Assert.Equal("255,65535", unlisted.GetStringCode());

@@ -206,10 +206,14 @@ namespace NorlaDex.Tests
         {
             var service = SignedInService();
             var employee = service.GetEmployees().First(x => x.LastName == "Morozova");
+            Environment.SetEnvironmentVariable("FTDI_FRAMES", "text:Mifare[0000] 1K 5A11C30A");
+            var captured = new BlockingCollection<object>();
             var cardService = new CardEnrollService();
-            cardService.Init(_reader = new EmptyCardReader(), service);
-            var card = new MifareCard(new byte[] { 0xDE, 0xAD, 0xBE, (byte)DateTime.Now.Second }, CardType.MIFARE_CLASSIC);
-            cardService.SendToServer(new CardCodeCapturedEventArgs(card), employee.Id);
+            cardService.CardCodeCaptured += (s, e) => captured.Add(e);
+            cardService.Init(_reader = new Ironlogic_Z2USB_CardReader(), service);
+            cardService.Enroll();
+            var read = (CardCodeCapturedEventArgs)Next(captured);
+            cardService.SendToServer(read, employee.Id);
 
             var biometricService = new BiometricEnrollService();
             biometricService.Init(_scanner = new EmptyBiometricScanner(), service);
@@ -222,7 +226,9 @@ namespace NorlaDex.Tests
                 employee.Id, FingerType.LEFT_RING);
 
             var reloaded = service.GetEmployees().First(x => x.Id == employee.Id);
-            Assert.Contains(reloaded.Cards, c => c.Card.GetStringCode() == card.GetStringCode() && c.Card.Type == CardType.MIFARE_CLASSIC);
+            // The card page's duplicate check refuses a card whose string code an employee already holds.
+            Assert.Equal("5A11C30A", read.Card.GetStringCode());
+            Assert.Contains(reloaded.Cards, c => c.Card.GetStringCode().Equals(read.Card.GetStringCode()) && c.Card.Type == CardType.MIFARE_CLASSIC_1K);
             Assert.Contains(reloaded.Fingerprints, f => f.Type == FingerType.LEFT_RING && f.Quality == 90 && f.Manufacturer == ManufacturerBiometricScanner.SUPREMA);
         }
 

@@ -6,8 +6,7 @@ namespace CardReaders.Cards
     public enum CardType
     {
         /// <summary>
-        /// Only EM_MARINE and the Mifare values other than MIFARE_CLASSIC_1K get specific card
-        /// classes.
+        /// Only EM_MARINE and the Mifare values get specific card classes.
         /// </summary>
         EM_MARINE,
         MIFARE_CLASSIC,
