@@ -135,6 +135,7 @@ namespace NorlaDex.Tests
             vm.DeviceName = "Gate " + Guid.NewGuid();
             try
             {
+                // The program restarts after saving the credentials; without WPF here that restart fails and is logged.
                 vm.RegisterDeviceCommand.Execute(null);
                 WaitUntil(() => ApplicationSettings.Current.IsDeviceRegistered);
                 Assert.Equal(vm.DeviceName, ApplicationSettings.Current.DeviceName);
@@ -230,6 +231,30 @@ namespace NorlaDex.Tests
             Assert.Equal("5A11C30A", read.Card.GetStringCode());
             Assert.Contains(reloaded.Cards, c => c.Card.GetStringCode().Equals(read.Card.GetStringCode()) && c.Card.Type == CardType.MIFARE_CLASSIC_1K);
             Assert.Contains(reloaded.Fingerprints, f => f.Type == FingerType.LEFT_RING && f.Quality == 90 && f.Manufacturer == ManufacturerBiometricScanner.SUPREMA);
+        }
+
+        [Fact]
+        public void MainPageListsEmployeesByFullOrShortName()
+        {
+            var settings = ApplicationSettings.Current;
+            var main = new MainEnrollViewModel(new BiometricEnrollService(), new CardEnrollService(), SignedInService(), new TaskbarManagerStub());
+            // What the list shows: the Employee property that the view's DisplayMemberPath names.
+            Func<string[]> shown = () => main.Employees.Select(x => (string)typeof(Employee).GetProperty(main.EmployeeDisplayMemberPath).GetValue(x)).ToArray();
+            try
+            {
+                settings.ShowEmployeeShortName = true;
+                main.Init(new Dictionary<string, object> { { "isNeedLoadUsers", true }, { "appSettings", settings } });
+                WaitUntil(() => main.Employees.Count > 0);
+                Assert.Equal(new[] { "Ivanova A. S.", "Kuznetsov O. V.", "Morozova E.", "Zakharov I. P." }, shown());
+
+                settings.ShowEmployeeShortName = false;
+                main.Init(new Dictionary<string, object> { { "appSettings", settings } });
+                Assert.Equal(new[] { "Ivanova Anna Sergeevna", "Kuznetsov Oleg Viktorovich", "Morozova Elena", "Zakharov Ivan Petrovich" }, shown());
+            }
+            finally
+            {
+                settings.ShowEmployeeShortName = false;
+            }
         }
 
         private class TaskbarManagerStub : ITaskbarManager

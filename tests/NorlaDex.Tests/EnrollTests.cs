@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Resources;
 using System.Threading;
 using BiometricScanner.Fingerprints;
 using BiometricScanners;
@@ -83,6 +85,25 @@ namespace NorlaDex.Tests
                 File.WriteAllText(file, original);
                 ApplicationSettings.Current.CardReaderEnabled = false;
                 ApplicationSettings.Current.Locale = Locales.en_US;
+            }
+        }
+
+        [Fact]
+        public void TrayTextsFollowTheUiCulture()
+        {
+            // TaskbarManager looks its texts up in the same resources.
+            var resources = new ResourceManager("NorlaDex.Properties.Resources", typeof(ApplicationSettings).Assembly);
+            var culture = Thread.CurrentThread.CurrentUICulture;
+            try
+            {
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo("ru-RU");
+                Assert.Equal("Облако недоступно", resources.GetString("SERVER_NOT_AVAILABLE"));
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
+                Assert.Equal("The cloud is not available", resources.GetString("SERVER_NOT_AVAILABLE"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = culture;
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace NorlaDex.Models
 {
@@ -19,6 +20,18 @@ namespace NorlaDex.Models
         public string FullName
         {
             get { return string.Join(" ", new[] { LastName, FirstName, MiddleName }).Trim(); }
+        }
+
+        /// <summary>
+        /// The surname and initials, e.g. "Zakharov I. P."; a missing first or middle name gives no initial.
+        /// </summary>
+        public string ShortName
+        {
+            get
+            {
+                var initials = new[] { FirstName, MiddleName }.Where(x => !string.IsNullOrEmpty(x)).Select(x => x[0] + ".");
+                return string.Join(" ", initials.Prepend(LastName)).Trim();
+            }
         }
     }
 }

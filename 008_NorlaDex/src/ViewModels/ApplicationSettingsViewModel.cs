@@ -61,12 +61,13 @@ namespace NorlaDex.ViewModels
 
         /// <summary>
         /// Called on every navigation to this screen, so any unsaved edits are replaced by the
-        /// stored values. ShowEmployeeShortName is not reloaded here and keeps its last value.
+        /// stored values.
         /// </summary>
         public void Init(Dictionary<string, object> args)
         {
             _logger.Info("start init ApplicationSettingsViewModel");
             var appSettings = Utilits.GetApplicationSettings();
+            ShowEmployeeShortName = appSettings.ShowEmployeeShortName;
             CardReaderType = appSettings.CardReaderType;
             IsDeviceRegistered = appSettings.IsDeviceRegistered;
             BiometricScannerEnabled = appSettings.BiometricScannerEnabled;

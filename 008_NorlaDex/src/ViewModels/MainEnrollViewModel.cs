@@ -45,6 +45,7 @@ namespace NorlaDex.ViewModels
         private FingerType _selectedFingerType = FingerType.RIGHT_THUMB;
         private bool _isLoadExecutes;
         private string _loadError;
+        private string _employeeDisplayMemberPath = "FullName";
 
         private ICommand _enrollCardCommand;
         private ICommand _enrollFingerprintCommand;
@@ -70,18 +71,20 @@ namespace NorlaDex.ViewModels
         }
 
         /// <summary>
-        /// Loads the employees when "isNeedLoadUsers" is true, and opens the cloud socket once a
-        /// registered device is signed in.
+        /// Loads the employees when "isNeedLoadUsers" is true, names them as the settings say, and
+        /// opens the cloud socket once a registered device is signed in.
         /// </summary>
         public void Init(Dictionary<string, object> args)
         {
             _logger.Info("start init MainEnrollViewModel");
+            var appSettings = args.TryGetValue("appSettings", out object settings) ? (ApplicationSettings)settings : Utilits.GetApplicationSettings();
+            EmployeeDisplayMemberPath = appSettings.ShowEmployeeShortName ? "ShortName" : "FullName";
             if (args.TryGetValue("isNeedLoadUsers", out object isNeedLoadUsers) && (bool)isNeedLoadUsers)
             {
                 LoadEmployees();
             }
 
-            if (!_isSocketOpened && Utilits.GetApplicationSettings().IsDeviceRegistered
+            if (!_isSocketOpened && appSettings.IsDeviceRegistered
                 && !string.IsNullOrEmpty(AuthorizationService.Instance.AccessToken))
             {
                 try
@@ -125,6 +128,19 @@ namespace NorlaDex.ViewModels
                 _selectedGroup = value;
                 OnPropertyChanged("SelectedGroup");
                 OnPropertyChanged("Employees");
+            }
+        }
+
+        /// <summary>
+        /// The Employee property the list shows: ShortName or FullName.
+        /// </summary>
+        public string EmployeeDisplayMemberPath
+        {
+            get { return _employeeDisplayMemberPath; }
+            private set
+            {
+                _employeeDisplayMemberPath = value;
+                OnPropertyChanged("EmployeeDisplayMemberPath");
             }
         }
 

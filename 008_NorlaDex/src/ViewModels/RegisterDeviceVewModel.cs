@@ -80,8 +80,9 @@ namespace NorlaDex.ViewModels
         }
 
         /// <summary>
-        /// On success the device's name and credentials are saved and the device signs in with
-        /// them; otherwise the status name becomes RegisterError.
+        /// On success the device's name and credentials are saved and the program restarts, to
+        /// sign in with them and open the cloud socket; otherwise the status name becomes
+        /// RegisterError.
         /// </summary>
         private async void RegisterDeviceCommandFunction(string deviceName)
         {
@@ -105,7 +106,7 @@ namespace NorlaDex.ViewModels
                 settings.IsDeviceRegistered = true;
                 settings.Save();
                 RegisterError = null;
-                Mediator.Notify(ApplicationMessages.OnNavigationToRegistedDeviceAuthScreen.ToString(), new Dictionary<string, object>());
+                Utilits.RestartApplication();
             }
             catch (Exception ex)
             {
