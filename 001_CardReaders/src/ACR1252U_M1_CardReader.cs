@@ -15,11 +15,14 @@ namespace CardReaders
         private bool _isCardReaderEnabled;
         private bool _scanCardStarted;
         private Thread _mCaptureThread;
+        private int _scanId;
         private System.Threading.Timer _timer;
         private const int TIMEOUT = 30000;
 
         public override void OpenReader()
         {
+            // A retry after a failed open releases the context of the earlier attempt.
+            _context?.Dispose();
             _context = ContextFactory.Instance.Establish(SCardScope.System);
             var readerNames = _context.GetReaders();
 
@@ -72,6 +75,9 @@ namespace CardReaders
                 return;
             }
                 
+            // Each scan has its own id, so a cancelled scan's thread stops even when a new scan
+            // has set the flag again before its next check.
+            var scanId = ++_scanId;
             _scanCardStarted = true;
 
             var iterCount = 0;
@@ -80,7 +86,7 @@ namespace CardReaders
 
             _mCaptureThread = new Thread((() =>
                 {
-                    while (_scanCardStarted)
+                    while (_scanCardStarted && scanId == _scanId)
                     {
                         try
                         {
@@ -149,8 +155,12 @@ namespace CardReaders
                             iterCount++;
                         }
                     }
-                    // Cleared on every exit path so a later GetCardCode call is accepted again.
-                    _scanCardStarted = false;
+                    // Cleared on every exit path of the current scan so a later GetCardCode call is
+                    // accepted again; a replaced scan leaves the new scan's flag alone.
+                    if (scanId == _scanId)
+                    {
+                        _scanCardStarted = false;
+                    }
                 }))
             {
                 // Background so an unfinished scan does not keep the process alive on exit.

@@ -124,6 +124,7 @@ namespace CardReaders
             if (ironLogicString.Contains("Em-Marine"))
             {
                 var cardCodes = ParseIronlogicEmMarine(ironLogicString);
+                if (cardCodes == null) return;
                 RaiseCodeCaptured(new RfidCard(cardCodes, CardType.EM_MARINE));
 
                 // Capture stops after one recognised card, so each GetCardCode call yields at most
@@ -134,6 +135,7 @@ namespace CardReaders
             if (ironLogicString.Contains("Mifare") && ironLogicString.Contains("1K"))
             {
                 var cardCodes = ParseIronlogicMifareClassic(ironLogicString);
+                if (cardCodes == null) return;
                 RaiseCodeCaptured(new MifareCard(cardCodes, CardType.MIFARE_CLASSIC_1K));
 
                 Cancel();
@@ -145,6 +147,9 @@ namespace CardReaders
         byte[] ParseIronlogicEmMarine(String ironLogicString)
         {
             var match = Regex.Match(ironLogicString, @"[0-9]{3},[0-9]{5}");
+            // A reply without a code, such as the first part of a line split across reads, gives
+            // no card, and capture goes on.
+            if (!match.Success) return null;
 
             var cardCodeMatchValue = match.Value;
             // "123,45678" gives 123 as the first byte and 45678 (0xB26E) reversed into big-endian
@@ -170,12 +175,13 @@ namespace CardReaders
 
         byte[] ParseIronlogicMifareClassic(String ironLogicString)
         {
-            var match = Regex.Match(ironLogicString, "[A-Z0-9]{8}");
+            var match = Regex.Match(ironLogicString, "[A-F0-9]{8}");
+            if (!match.Success) return null;
 
             var strData = match.Value;
 
             // Each pair of characters is read as one hex byte, so "A1B2C3D4" becomes [0xA1, 0xB2,
-            // 0xC3, 0xD4]. Letters beyond F match the pattern but make Convert.ToByte throw.
+            // 0xC3, 0xD4].
             return Enumerable.Range(0, strData.Length)
                 .Where(x => x % 2 == 0)
                 .Select(x => Convert.ToByte(strData.Substring(x, 2), 16))

@@ -107,11 +107,16 @@ namespace NorlaDex.Tests
         public void Acr1252uReadsTheCardUid()
         {
             Environment.SetEnvironmentVariable("PCSC_READER", "ACS ACR1252 1S CL Reader PICC 0");
-            Environment.SetEnvironmentVariable("PCSC_CARD", "04A1B2C3");
             Open(new ACR1252U_M1_CardReader());
             Assert.True(_reader.IsCardReaderEnabled);
+            // A scan cancelled and started again while its thread waits reports the card once.
+            _reader.GetCardCode();
+            System.Threading.Thread.Sleep(100);
+            _reader.CancelGetCardCode();
+            Environment.SetEnvironmentVariable("PCSC_CARD", "04A1B2C3");
 
             var card = Assert.IsType<MifareCard>(Read());
+            Assert.False(_events.TryTake(out _, 1500));
             Assert.Equal("04A1B2C3", card.GetStringCode());
             Assert.Equal(CardType.MIFARE, card.Type);
         }
