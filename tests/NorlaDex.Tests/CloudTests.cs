@@ -285,13 +285,14 @@ namespace NorlaDex.Tests
             var settings = ApplicationSettings.Current;
             settings.DeviceName = deviceName;
             settings.DeviceLogin = registered.Login;
-            settings.DevicePassword = registered.Password;
             settings.IsDeviceRegistered = true;
 
             // The employee's EM-Marine card on the reader, and the employee's finger on the scanner.
             Environment.SetEnvironmentVariable("FTDI_FRAMES", "02 0A 00 00 00 07 01 2C 20;02 0A 00 00 00 07 01 2D 21");
             Environment.SetEnvironmentVariable("FINGERPRINT_SCANNER_FINGER", "0102030405060708:70");
+            // The cloud refuses the sign-in at the repository's start; the socket still opens once the device signs in.
             var repository = new SelrinexCloudRepository();
+            settings.DevicePassword = registered.Password;
             AuthorizationService.Instance.Init(repository);
             var service = new SelrinexCloudService(repository);
             var cardService = new CardEnrollService();
@@ -301,9 +302,12 @@ namespace NorlaDex.Tests
             var taskbar = new TaskbarManagerStub();
             var main = new MainEnrollViewModel(biometricService, cardService, service, taskbar);
 
+            // Opened with the operator's token, the socket gets the cloud's ERROR frame and is closed; its timer opens it
+            // again after the device has signed in.
+            main.Init(new Dictionary<string, object> { { "isNeedLoadUsers", false } });
+            WaitUntil(() => _cloud.Output.Any(line => line != null && line.Contains("invalid device access-token")));
             new RegistedDeviceAuthViewModel(taskbar).Init(new Dictionary<string, object>());
             WaitUntil(() => taskbar.Shown.Contains("DEVICE_AUTH_SUCCESS"));
-            main.Init(new Dictionary<string, object> { { "isNeedLoadUsers", false } });
             try
             {
                 var verify = _cloud.Url + "/admin/verify?device=" + Uri.EscapeDataString(deviceName) + "&employeeId=" + _zakharovId + "&wait=20&type=";

@@ -65,6 +65,8 @@ namespace NorlaDex.Tests
             var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NorlaDex.settings.json");
             var original = File.ReadAllText(file);
             var vm = new ApplicationSettingsViewModel();
+            // A stored option the operator leaves alone is saved as it was.
+            ApplicationSettings.Current.ShowEmployeeShortName = true;
             vm.Init(new Dictionary<string, object>());
             try
             {
@@ -78,12 +80,14 @@ namespace NorlaDex.Tests
                 Assert.True((bool)saved["CardReaderEnabled"]);
                 Assert.Equal("Ironlogic_Z2USB_CardReader", (string)saved["CardReaderType"]);
                 Assert.Equal("ru_RU", (string)saved["Locale"]);
+                Assert.True((bool)saved["ShowEmployeeShortName"]);
                 Assert.Equal(ApplicationSettings.Current.CloudUrl, (string)saved["CloudUrl"]);
             }
             finally
             {
                 File.WriteAllText(file, original);
                 ApplicationSettings.Current.CardReaderEnabled = false;
+                ApplicationSettings.Current.ShowEmployeeShortName = false;
                 ApplicationSettings.Current.Locale = Locales.en_US;
             }
         }

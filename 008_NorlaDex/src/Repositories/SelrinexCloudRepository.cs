@@ -73,13 +73,6 @@ namespace NorlaDex.Repositories
                 if (ApplicationSettings.Current.IsDeviceRegistered)
                 {
                     var uri = new Uri(_targcontrrol_lite_url);
-                    // Signs in during construction. A failure is only logged, which also leaves
-                    // the socket and timer null.
-                    var authData = GetAuthData(ApplicationSettings.Current.DeviceLogin, ApplicationSettings.Current.DevicePassword);
-                    var httpHeaders = new List<KeyValuePair<string, string>>()
-                    {
-                        new KeyValuePair<string, string>("Authorization", "Bearer " + authData.AccessToken)
-                    };
                     string protocolScheme = (uri.Scheme == "https") ? "wss" : "ws";
                     // An https cloud URL gives wss, anything else gives ws, on the same host and
                     // port.
@@ -96,6 +89,13 @@ namespace NorlaDex.Repositories
                     // Every 10 seconds the timer reopens the socket if it is closed.
                     _timer.Interval = 10 * 1000;
                     _timer.Elapsed += new ElapsedEventHandler(onTimerElapsed);
+                    // Signs in during construction, after the socket and timer are made, so a
+                    // failure, which is only logged, still leaves them for Open.
+                    var authData = GetAuthData(ApplicationSettings.Current.DeviceLogin, ApplicationSettings.Current.DevicePassword);
+                    var httpHeaders = new List<KeyValuePair<string, string>>()
+                    {
+                        new KeyValuePair<string, string>("Authorization", "Bearer " + authData.AccessToken)
+                    };
                 }
             }
             catch (Exception ex)
@@ -261,11 +261,11 @@ namespace NorlaDex.Repositories
         {
             _logger.Info("SelrinexCloudRepository - web socket message received");
             var receivedStompMessage = StompMessageSerializer.Deserialize(e.Message);
-            // Any frame with a body is treated as a command and must carry a destination header,
-            // or the lookup throws.
+            // Any frame with a body is treated as a command; one without a destination header,
+            // such as an ERROR frame, matches no command.
             if (!string.IsNullOrEmpty(receivedStompMessage.Body))
             {
-                var destination = receivedStompMessage.Headers["destination"];
+                var destination = receivedStompMessage["destination"];
                 if (destination.Contains(ServerCommand.VERIFY_EMPLOYEE_BY_RFID))
                 {
                     var serverCmd = Command.FromJsonStr<VerifyEmployeeByRfidServerCommand>(receivedStompMessage.Body);

@@ -345,10 +345,12 @@ namespace NorlaDex.ViewModels
                     ApplicationSettings.Current.CloudType = CloudType;
                     ApplicationSettings.Current.CloudUrl = CloudUrl;
                     ApplicationSettings.Current.Locale = Locale;
-                    // A false result is only logged. The reload message is still shown, and
-                    // SaveApplicationSettingsResult and SaveApplicationSettingsMessage are never
-                    // set here.
+                    // The result and its message are shown; the reload message only after a
+                    // successful save.
                     bool appSettingsSaveResult = ApplicationSettings.Current.Save();
+                    SaveApplicationSettingsResult = appSettingsSaveResult;
+                    SaveApplicationSettingsMessage = appSettingsSaveResult ? ApplicationSettingsMessages.SAVED : ApplicationSettingsMessages.SAVE_ERROR;
+                    ShowSaveApplicationSettingsResult = true;
 
                     if (appSettingsSaveResult)
                     {
@@ -358,7 +360,7 @@ namespace NorlaDex.ViewModels
                     {
                         _logger.Error("error save application settings");
                     }
-                    IsNeedShowReloadApplicationMessage = true;
+                    IsNeedShowReloadApplicationMessage = appSettingsSaveResult;
                 });
             }
             catch (Exception ex)

@@ -3,6 +3,7 @@ using BiometricScanners.EventArgs;
 using NLog;
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
@@ -45,6 +46,9 @@ namespace NorlaDex.ViewModels {
         private int _sleepTime = 1000;
 
         private EnrollFingerprintMessages _commandMsgText = EnrollFingerprintMessages.EMPTY;
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         public EnrollFingerprintViewModel(IBiometricEnrollService biometricScannerService) {
             _biometricScannerService = biometricScannerService;
@@ -200,14 +204,16 @@ namespace NorlaDex.ViewModels {
 
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate () {
 
-                // GetHbitmap creates a GDI bitmap handle, and it is not released here after
-                // conversion.
+                // GetHbitmap creates a GDI bitmap handle; the conversion copies it, so it is
+                // released right after.
+                var hBitmap = e.Image.GetHbitmap();
                 var bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(
-                    e.Image.GetHbitmap(),
+                    hBitmap,
                     IntPtr.Zero,
                     Int32Rect.Empty,
                     BitmapSizeOptions.FromEmptyOptions()
                 );
+                DeleteObject(hBitmap);
 
                 CommandMsgText = EnrollFingerprintMessages.FINGEPRINT_TEMPLATE_CAPTURED;
                 IsHowAnimation = false;
