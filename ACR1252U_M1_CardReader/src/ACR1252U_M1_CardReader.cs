@@ -84,7 +84,7 @@ namespace CardReaders
             var iterTimeout = 500;
             var maxIterCount = TIMEOUT / iterTimeout;
 
-            _mCaptureThread = new Thread((() =>
+            _mCaptureThread = new Thread(() =>
                 {
                     while (_scanCardStarted && scanId == _scanId)
                     {
@@ -125,9 +125,6 @@ namespace CardReaders
                                     
 
                                     var responseApdu = new ResponseApdu(receiveBuffer, bytesReceived, IsoCase.Case2Short, iso7816.Protocol);
-                                    var sw1 = responseApdu.SW1;
-                                    var sw2 = responseApdu.SW2;
-                                    
                                     // A response with only status words carries no data, so the
                                     // loop retries.
                                     if (responseApdu.HasData)
@@ -161,7 +158,7 @@ namespace CardReaders
                     {
                         _scanCardStarted = false;
                     }
-                }))
+                })
             {
                 // Background so an unfinished scan does not keep the process alive on exit.
                 IsBackground = true

@@ -98,16 +98,16 @@ namespace CardReaders
         {
             if (args.Data == null)
                 return;
-            var messsage = args.Data;
+            var message = args.Data;
             byte checkSum = 0;
             for (int i = 1; i <= 7; i++)
             {
-                checkSum ^= messsage[i];
+                checkSum ^= message[i];
             }
 
             // On a bad checksum capture is stopped rather than retried, so the caller must call
             // GetCardCode again.
-            if (checkSum != messsage[8])
+            if (checkSum != message[8])
             {
                 RaiseException("check sum not valid");
                 Cancel();
@@ -117,9 +117,9 @@ namespace CardReaders
             // The card number is the last three checksummed bytes, 5 to 7, in frame order.
             var cardId = new byte[3]
             {
-                messsage[5],
-                messsage[6],
-                messsage[7]
+                message[5],
+                message[6],
+                message[7]
             };
             RaiseCodeCaptured(new RfidCard(cardId, CardType.EM_MARINE));
             // Each successful read ends the capture; one GetCardCode call yields at most one card.

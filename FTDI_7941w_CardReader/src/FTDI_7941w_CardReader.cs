@@ -55,7 +55,7 @@ namespace CardReaders
 
             // Capture runs on a new thread, so the call returns at once and the result arrives
             // later through DataCapturedEvent.
-            var enrollTask = new Thread(() =>
+            var enrollThread = new Thread(() =>
             {
                 _ftdiReader.StartCapture(1000);
             });
@@ -63,7 +63,7 @@ namespace CardReaders
             // The flag is set before the thread starts, so a Cancel that comes right after still
             // stops the capture.
             _enrollCardStarted = true;
-            enrollTask.Start();
+            enrollThread.Start();
         }
 
         public override void CloseReader()
@@ -123,7 +123,7 @@ namespace CardReaders
             // Index 3 is read before any length check, so a reply shorter than four bytes throws
             // here instead of raising an error.
             var statusCode = data[3];
-            if (statusCode != (byte) 0x81)
+            if (statusCode != 0x81)
             {
                 _logger.Error("FTDI_7941w_CardReader - error read card code, returnes status: " + statusCode);
                 RaiseException("FAIL_RETURN_CODE");

@@ -119,7 +119,7 @@ namespace CardReaders
 
             var receivedBytes = args.Data;
 
-            var ironLogicString = (new String(Encoding.UTF8.GetString(receivedBytes).ToCharArray()));
+            var ironLogicString = Encoding.UTF8.GetString(receivedBytes);
 
             if (ironLogicString.Contains("Em-Marine"))
             {

@@ -21,16 +21,6 @@ namespace PCSC.Iso7816
             Array.Copy(buffer, _response, length);
         }
 
-        public byte SW1
-        {
-            get { return _response[_response.Length - 2]; }
-        }
-
-        public byte SW2
-        {
-            get { return _response[_response.Length - 1]; }
-        }
-
         public bool HasData
         {
             get { return _response.Length > 2; }
