@@ -58,7 +58,7 @@ namespace NorlaDex.Repositories
 
             // This sets a process-wide handler. A certificate with any policy error is rejected
             // for all HTTP and socket traffic in the process.
-            ServicePointManager.ServerCertificateValidationCallback = (senderX, certificate, chain, sslPolicyErrors) =>
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
             {
                 return sslPolicyErrors == SslPolicyErrors.None;
             };
@@ -91,11 +91,7 @@ namespace NorlaDex.Repositories
                     _timer.Elapsed += new ElapsedEventHandler(onTimerElapsed);
                     // Signs in during construction, after the socket and timer are made, so a
                     // failure, which is only logged, still leaves them for Open.
-                    var authData = GetAuthData(ApplicationSettings.Current.DeviceLogin, ApplicationSettings.Current.DevicePassword);
-                    var httpHeaders = new List<KeyValuePair<string, string>>()
-                    {
-                        new KeyValuePair<string, string>("Authorization", "Bearer " + authData.AccessToken)
-                    };
+                    GetAuthData(ApplicationSettings.Current.DeviceLogin, ApplicationSettings.Current.DevicePassword);
                 }
             }
             catch (Exception ex)
@@ -272,7 +268,7 @@ namespace NorlaDex.Repositories
                     VerifyEmployeeByRfidServerCommandReceived?.Invoke(this, serverCmd);
                 }
                 else                
-                    if (destination.Contains(ServerCommand.VERIFY_EMPLOYEE_BY_FINGER.ToString()))
+                    if (destination.Contains(ServerCommand.VERIFY_EMPLOYEE_BY_FINGER))
                     {
                         var serverCmd = Command.FromJsonStr<VerifyEmployeeByFingerServerCommand>(receivedStompMessage.Body);
                         VerifyEmployeeByFingerCommandReceived?.Invoke(this, serverCmd);
@@ -315,11 +311,7 @@ namespace NorlaDex.Repositories
                         {
                             if (task.IsFaulted)
                             {
-                                var ex = task.Exception;
-
-                                {
-                                    return new HttpResponseMessage(HttpStatusCode.BadGateway);
-                                }
+                                return new HttpResponseMessage(HttpStatusCode.BadGateway);
                             }
                             if (task.IsCanceled)
                             {
@@ -365,11 +357,7 @@ namespace NorlaDex.Repositories
                         {
                             if (task.IsFaulted)
                             {
-                                var ex = task.Exception;
-
-                                {
-                                    return new HttpResponseMessage(HttpStatusCode.BadGateway);
-                                }
+                                return new HttpResponseMessage(HttpStatusCode.BadGateway);
                             }
                             if (task.IsCanceled)
                             {
@@ -418,11 +406,7 @@ namespace NorlaDex.Repositories
                         {
                             if (task.IsFaulted)
                             {
-                                var ex = task.Exception;
-                                
-                                {
-                                    return new HttpResponseMessage(HttpStatusCode.BadGateway);
-                                }
+                                return new HttpResponseMessage(HttpStatusCode.BadGateway);
                             }
                             if (task.IsCanceled)
                             {

@@ -57,7 +57,7 @@ namespace NorlaDex.Services
                             .Select(y => new EmployeeFingerprint {
                                 Id = y.Id,
                                 Quality = y.Quality,
-                                Manufacturer = (ManufacturerBiometricScanner)Enum.Parse(typeof(ManufacturerBiometricScanner), y.Manufacturer.ToString()),
+                                Manufacturer = (ManufacturerBiometricScanner)Enum.Parse(typeof(ManufacturerBiometricScanner), y.Manufacturer),
                                 Type = y.Type,
                                 EmployeeId = y.EmployeeId
                             })
@@ -133,11 +133,11 @@ namespace NorlaDex.Services
             _selrinexCloudRepository.SendEnrollRequests(request);
         }
 
-        public void SendEnrollCardRequests(IList<EmployeeCard> employeeFingerprints)
+        public void SendEnrollCardRequests(IList<EmployeeCard> employeeCards)
         {
             // Cards are sent with their code and type, the two values GetEmployees passes to
             // CreateCard when reading cards back.
-            var enrolls = employeeFingerprints.Select(x => new EnrollCardDto
+            var enrolls = employeeCards.Select(x => new EnrollCardDto
             {
                 Id = x.Id,
                 EmployeeId = x.EmployeeId,

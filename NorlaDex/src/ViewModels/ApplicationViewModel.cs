@@ -34,8 +34,8 @@ namespace NorlaDex.ViewModels
 
             // A single enrol service instance is shared by several screens, so the capture and
             // result screens see the same service.
-            IBiometricEnrollService _biometricEnrollService = container.Resolve<IBiometricEnrollService>();
-            ICardEnrollService _cardEnrollService = container.Resolve<ICardEnrollService>();
+            IBiometricEnrollService biometricEnrollService = container.Resolve<IBiometricEnrollService>();
+            ICardEnrollService cardEnrollService = container.Resolve<ICardEnrollService>();
 
             _logger.Info("add other VM");
             // Keys must equal each view model's Name property, because ChangeViewModel and
@@ -43,17 +43,17 @@ namespace NorlaDex.ViewModels
             // throws.
             PageViewModels.Add(ViewModelsNames.LoginWiewModel.ToString(), new LoginWiewModel());
             PageViewModels.Add(ViewModelsNames.MainEnrollViewModel.ToString(), new MainEnrollViewModel(
-                _biometricEnrollService, _cardEnrollService, container.Resolve<ISelrinexCloudService>(), container.Resolve<ITaskbarManager>()));
+                biometricEnrollService, cardEnrollService, container.Resolve<ISelrinexCloudService>(), container.Resolve<ITaskbarManager>()));
             PageViewModels.Add(ViewModelsNames.EnrollFingerprintViewModel.ToString(),
-                new EnrollFingerprintViewModel(_biometricEnrollService));
+                new EnrollFingerprintViewModel(biometricEnrollService));
             PageViewModels.Add(ViewModelsNames.EnrollFingerprintResultViewModel.ToString(),
-                new EnrollFingerprintResultViewModel(_biometricEnrollService));
+                new EnrollFingerprintResultViewModel(biometricEnrollService));
             PageViewModels.Add(ViewModelsNames.SendToServerResultViewModel.ToString(),
                 new SendToServerResultViewModel());
             PageViewModels.Add(ViewModelsNames.EnrollCardViewModel.ToString(),
-                new EnrollCardViewModel(_cardEnrollService));
+                new EnrollCardViewModel(cardEnrollService));
             PageViewModels.Add(ViewModelsNames.EnrollCardResultViewModel.ToString(),
-                new EnrollCardResultViewModel(_cardEnrollService));
+                new EnrollCardResultViewModel(cardEnrollService));
             PageViewModels.Add(ViewModelsNames.ApplicationSettingsViewModel.ToString(),
                 new ApplicationSettingsViewModel());
             PageViewModels.Add(ViewModelsNames.RegisterDeviceVewModel.ToString(),

@@ -52,28 +52,24 @@ namespace NorlaDex.ViewModels {
         /// missing key throws KeyNotFoundException, and a wrong type throws InvalidCastException.
         /// </summary>
         public void Init(Dictionary<string, object> args) {
-            Dictionary<string, object> args2 = args;
-
             // Resets the busy flag because the instance can come back here after an earlier send.
             IsSendToServerExecutes = false;
 
-            this._enrolledEmployeeId = (Guid)args2["enrolledEmployeeId"];
-            this.EnrollResultSuccess = (bool)args2["enrollResultSuccess"];
+            this._enrolledEmployeeId = (Guid)args["enrolledEmployeeId"];
+            this.EnrollResultSuccess = (bool)args["enrollResultSuccess"];
             if (this.EnrollResultSuccess) {
                 // The captured event args are kept only on success, so on failure the field keeps
                 // whatever an earlier capture left in it.
-                this._cardCodeCapturedEventArgs = (CardCodeCapturedEventArgs)args2["cardCodeCapturedEventArgs"];
+                this._cardCodeCapturedEventArgs = (CardCodeCapturedEventArgs)args["cardCodeCapturedEventArgs"];
                 EnrolledCardCode = this._cardCodeCapturedEventArgs.Card.GetStringCode();
 
             } else {
-                string enrollErrorMessage = (string)args2["enrollErrorMessage"];
                 // On failure the code property carries the error text, so the view shows the
                 // message in the same place as the code.
-                EnrolledCardCode = enrollErrorMessage;
+                EnrolledCardCode = (string)args["enrollErrorMessage"];
             }
 
-            object allEmployees = args2["allEmployees"];
-            _allEmployees = (List<Employee>)allEmployees;
+            _allEmployees = (List<Employee>)args["allEmployees"];
         }
 
         public string EnrolledCardCode {
@@ -153,11 +149,9 @@ namespace NorlaDex.ViewModels {
 
                 // The send runs on a pool thread so a blocking server call does not freeze the UI.
                 // Exceptions surface at the await.
-                Task task = Task.Factory.StartNew(delegate {
+                await Task.Factory.StartNew(delegate {
                     this._cardEnrollService.SendToServer(this._cardCodeCapturedEventArgs, this._enrolledEmployeeId);
                 });
-
-                await task;
 
                 operationResult = true;
 

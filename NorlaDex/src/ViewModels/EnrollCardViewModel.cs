@@ -42,12 +42,9 @@ namespace NorlaDex.ViewModels {
         public void Init(Dictionary<string, object> args) {
             _logger.Info("start init EnrollCardVM");
 
-            Dictionary<string, object> args2 = args;
+            this._enrolledEmployeeId = (Guid)args["enrolledEmployeeId"];
 
-            this._enrolledEmployeeId = (Guid)args2["enrolledEmployeeId"];
-
-            object allEmployees = args2["allEmployees"];
-            _allEmployees = (List<Employee>)allEmployees;
+            _allEmployees = (List<Employee>)args["allEmployees"];
 
             // Starts listening for a card only after the employee id and list are set, because the
             // capture handler reads them.

@@ -55,11 +55,9 @@ namespace NorlaDex.ViewModels {
 
             _logger.Info("EnrollFingerprintResultVM");
 
-            Dictionary<string, object> args2 = args;
-
-            this._enrolledEmployeeId = (Guid)args2["enrolledEmployeeId"];
-            this._enrolledFingerType = (FingerType)args2["enrolledFingerType"];
-            this._enrollmentCompletedEventArgs = (EnrollmentCompletedEventArgs)args2["enrollmentCompletedEventArgs"];
+            this._enrolledEmployeeId = (Guid)args["enrolledEmployeeId"];
+            this._enrolledFingerType = (FingerType)args["enrolledFingerType"];
+            this._enrollmentCompletedEventArgs = (EnrollmentCompletedEventArgs)args["enrollmentCompletedEventArgs"];
 
             double finalQuelity = 0d;
             this._enrollmentResult = this._enrollmentCompletedEventArgs.Result;
@@ -171,11 +169,9 @@ namespace NorlaDex.ViewModels {
                 IsSendToServerExecutes = true;
 
                 // The send runs on a pool thread so the UI stays responsive.
-                Task task = Task.Factory.StartNew(delegate {
+                await Task.Factory.StartNew(delegate {
                     this._biometricEnrollService.SendToServer(this._enrollmentCompletedEventArgs, this._enrolledEmployeeId, this._enrolledFingerType);
                 });
-
-                await task;
 
                 operationResult = true;
 

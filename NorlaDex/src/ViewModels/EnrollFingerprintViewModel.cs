@@ -33,7 +33,7 @@ namespace NorlaDex.ViewModels {
 
         private ICommand _cancelEnrollFingerprintCommand;
 
-        private bool _isSHowAnimation = true;
+        private bool _isShowAnimation = true;
 
         /// <summary>
         /// Must match the five step properties below. Raising it adds captures with no indicator,
@@ -62,13 +62,13 @@ namespace NorlaDex.ViewModels {
             }
         }
 
-        public bool IsHowAnimation {
+        public bool IsShowAnimation {
             get {
-                return this._isSHowAnimation;
+                return this._isShowAnimation;
             }
             private set {
-                this._isSHowAnimation = value;
-                OnPropertyChanged("IsHowAnimation");
+                this._isShowAnimation = value;
+                OnPropertyChanged("IsShowAnimation");
             }
         }
 
@@ -89,13 +89,12 @@ namespace NorlaDex.ViewModels {
         public void Init(Dictionary<string, object> args) {
 
             FingerprintTemplateBitmapSource = null;
-            IsHowAnimation = true;
+            IsShowAnimation = true;
             CommandMsgText = EnrollFingerprintMessages.TOUCH_ON_FINGER;
             _currentEnrollCount = 0;
 
-            Dictionary<string, object> args2 = args;
-            this._enrolledEmployeeId = (Guid)args2["enrolledEmployeeId"];
-            this._enrolledFingerType = (FingerType)args2["enrolledFingerType"];
+            this._enrolledEmployeeId = (Guid)args["enrolledEmployeeId"];
+            this._enrolledFingerType = (FingerType)args["enrolledFingerType"];
 
             _biometricScannerService.Enroll(_maxEnrollCount);
         }
@@ -166,7 +165,7 @@ namespace NorlaDex.ViewModels {
                     ?? (this._cancelEnrollFingerprintCommand = new RelayCommand(delegate (object a) {
 
                         FingerprintTemplateBitmapSource = null;
-                        IsHowAnimation = true;
+                        IsShowAnimation = true;
                         // Cancels the scanner before navigating so no completion event reaches the
                         // result page.
                         this._biometricScannerService.CancelEnroll();
@@ -189,7 +188,7 @@ namespace NorlaDex.ViewModels {
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate () {
 
                 FingerprintTemplateBitmapSource = null;
-                IsHowAnimation = true;
+                IsShowAnimation = true;
 
                 var navigationArgs = new Dictionary<string, object>{
                     {"enrolledEmployeeId", this._enrolledEmployeeId},
@@ -216,7 +215,7 @@ namespace NorlaDex.ViewModels {
                 DeleteObject(hBitmap);
 
                 CommandMsgText = EnrollFingerprintMessages.FINGEPRINT_TEMPLATE_CAPTURED;
-                IsHowAnimation = false;
+                IsShowAnimation = false;
 
                 // The increment goes through the property so all step indicators refresh.
                 CurrentEnrollCount++;
@@ -225,7 +224,7 @@ namespace NorlaDex.ViewModels {
                 // The continuation runs on a pool thread, not the dispatcher. It only restores the
                 // prompt after the delay, and it also does so if the page was left.
                 System.Threading.Tasks.Task.Delay(this._sleepTime).ContinueWith(_ => {
-                    this.IsHowAnimation = true;
+                    this.IsShowAnimation = true;
                     this.CommandMsgText = EnrollFingerprintMessages.TOUCH_ON_FINGER;
                 });
 
