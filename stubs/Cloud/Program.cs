@@ -62,25 +62,25 @@ app.MapPost("/oauth/token", async (HttpContext c) =>
 
 app.MapGet("/api/v1/devices-sync/data", (HttpContext c) =>
 {
-    var o = T(c).Org;
+    var o = TokenOf(c).Org;
     lock (gate) return Results.Json(new { employees = o.Employees.ToList(), employeeFingerprints = o.EmployeeFingerprints.ToList(), employeeRfids = o.EmployeeRfids.ToList(), employeeGroups = o.EmployeeGroups.ToList() });
 });
 
 app.MapPost("/api/v1/devices-sync/enroll-events", async (HttpContext c) =>
 {
-    var o = T(c).Org; var root = await ReadJson(c);
+    var o = TokenOf(c).Org; var root = await ReadJson(c);
     if (((root as JsonObject)?["Enrolls"] as JsonArray) is not { } arr) return Err(400, "body must be {\"Enrolls\":[...]}");
     var rfs = new List<Rfid>(); var fps = new List<Fp>();
     lock (gate)
     {
         foreach (var e in arr.OfType<JsonObject>())
         {
-            string? P(string name) => S(e[name]);
-            var (id, kind, code, tpl) = (P("Id") ?? Guid.NewGuid().ToString(), P("EnrollType")?.ToUpperInvariant(), P("CardCode"), P("Template"));
-            if (o.Employees.FirstOrDefault(x => Same(x.Id, P("EmployeeId"))) is not { } emp) return Err(400, $"enroll {id}: employee not in organization");
-            if (kind == "RFID" && IsB64(code)) rfs.Add(new(id, emp.Id, code!, P("Type") ?? "EM_MARINE"));
+            string? Field(string name) => AsString(e[name]);
+            var (id, kind, code, tpl) = (Field("Id") ?? Guid.NewGuid().ToString(), Field("EnrollType")?.ToUpperInvariant(), Field("CardCode"), Field("Template"));
+            if (o.Employees.FirstOrDefault(x => Same(x.Id, Field("EmployeeId"))) is not { } emp) return Err(400, $"enroll {id}: employee not in organization");
+            if (kind == "RFID" && IsB64(code)) rfs.Add(new(id, emp.Id, code!, Field("Type") ?? "EM_MARINE"));
             else if (kind == "FINGERPRINT" && IsB64(tpl))
-                fps.Add(new(id, emp.Id, tpl!, P("Type") ?? "UNKNOWN", int.TryParse(P("Quality"), out var q) ? q : 0, P("Manufacturer") ?? "SUPREMA"));
+                fps.Add(new(id, emp.Id, tpl!, Field("Type") ?? "UNKNOWN", int.TryParse(Field("Quality"), out var q) ? q : 0, Field("Manufacturer") ?? "SUPREMA"));
             else return Err(400, $"enroll {id}: bad EnrollType, CardCode or Template");
         }
         o.EmployeeRfids.AddRange(rfs);
@@ -91,8 +91,8 @@ app.MapPost("/api/v1/devices-sync/enroll-events", async (HttpContext c) =>
 
 app.MapPost("/api/v1/devices-registration", async (HttpContext c) =>
 {
-    var t = T(c); var b = await ReadJson(c) as JsonObject;
-    var name = S(b?["Name"])?.Trim(); var did = S(b?["DeviceId"]); var g = Guid.NewGuid();
+    var t = TokenOf(c); var b = await ReadJson(c) as JsonObject;
+    var name = AsString(b?["Name"])?.Trim(); var did = AsString(b?["DeviceId"]); var g = Guid.NewGuid();
     if (t.Role != "OPERATOR") return Err(403, "operators only");
     if (string.IsNullOrEmpty(name) || did != null && !Guid.TryParse(did, out g)) return Err(400, "Name required, DeviceId must be a GUID");
     Device d;
@@ -183,20 +183,20 @@ async Task<bool> OnFrame(Conn k, string raw)
         if (l.IndexOf(':') is var p and > 0) h.TryAdd(l[..p], l[(p + 1)..]);
     }
     var (cmd, body) = (lines[0].TrimEnd('\r'), string.Join('\n', lines.Skip(n)));
-    string H(string key) => h.GetValueOrDefault(key, "");
+    string Header(string key) => h.GetValueOrDefault(key, "");
     Log($"STOMP <- {cmd} from {k.Name} [{string.Join(", ", h.Select(x => x.Key + ":" + (x.Key == "access-token" ? "***" : x.Value)))}] {body}");
     if (cmd is "CONNECT" or "STOMP")
     {
-        if (Valid(H("access-token")) is not { Dev: not null } t) { await Send(k, "ERROR\nmessage:invalid device access-token\n\nCONNECT needs a valid device token\0"); return false; }
+        if (Valid(Header("access-token")) is not { Dev: not null } t) { await Send(k, "ERROR\nmessage:invalid device access-token\n\nCONNECT needs a valid device token\0"); return false; }
         k.Tok = t;
         await Send(k, $"CONNECTED\nversion:1.1\nheart-beat:{hbMs},{hbMs}\n\n\0");
         return true;
     }
     if (k.Tok == null) { await Send(k, "ERROR\nmessage:not connected\n\n\0"); return false; }
-    if (cmd == "SUBSCRIBE") lock (k.Subs) k.Subs[H("id")] = H("destination");
-    if (cmd == "UNSUBSCRIBE") lock (k.Subs) k.Subs.Remove(H("id"));
-    if (cmd == "SEND") Record(k, H("destination"), body);
-    if (h.ContainsKey("receipt")) await Send(k, $"RECEIPT\nreceipt-id:{H("receipt")}\n\n\0");
+    if (cmd == "SUBSCRIBE") lock (k.Subs) k.Subs[Header("id")] = Header("destination");
+    if (cmd == "UNSUBSCRIBE") lock (k.Subs) k.Subs.Remove(Header("id"));
+    if (cmd == "SEND") Record(k, Header("destination"), body);
+    if (h.ContainsKey("receipt")) await Send(k, $"RECEIPT\nreceipt-id:{Header("receipt")}\n\n\0");
     return cmd != "DISCONNECT";
 }
 
@@ -204,7 +204,7 @@ void Record(Conn k, string dest, string body)
 {
     JsonNode? j = null;
     try { j = JsonNode.Parse(body, ci); } catch (JsonException) { }
-    var cmdId = S((j as JsonObject)?["cmdId"]);
+    var cmdId = AsString((j as JsonObject)?["cmdId"]);
     lock (gate) replies.Add(new { receivedAt = DateTimeOffset.Now, device = k.Tok?.Dev?.Name, destination = dest, cmdId, reply = j ?? JsonValue.Create(body) });
     Log($"  reply from {k.Name} to command {cmdId ?? "(none)"}: {body}");
     if (cmdId != null && pending.TryRemove(cmdId, out var tcs)) tcs.TrySetResult(body);
@@ -230,9 +230,9 @@ R Lock<R>(Func<R> f, object? on = null) { lock (on ?? gate) return f(); }
 
 static async Task Close(Conn k) { try { await k.Ws.CloseAsync(WebSocketCloseStatus.NormalClosure, "bye", default); } catch { } }
 static int Env(string name, int def) => int.TryParse(Environment.GetEnvironmentVariable(name), out var v) && v > 0 ? v : def;
-static Tok T(HttpContext c) => (Tok)c.Items["tok"]!;
+static Tok TokenOf(HttpContext c) => (Tok)c.Items["tok"]!;
 static IResult Err(int code, string msg) => Results.Json(new { error = msg }, statusCode: code);
-static string? S(JsonNode? n) => n is JsonValue v ? (v.TryGetValue<string>(out var s) ? s : v.ToJsonString()) : null;
+static string? AsString(JsonNode? n) => n is JsonValue v ? (v.TryGetValue<string>(out var s) ? s : v.ToJsonString()) : null;
 static bool Same(string? a, string? b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 static bool IsB64(string? s) => !string.IsNullOrEmpty(s) && Convert.TryFromBase64String(s, new byte[s.Length], out _);
 static string B64u(byte[] b) => Convert.ToBase64String(b).TrimEnd('=').Replace('+', '-').Replace('/', '_');
