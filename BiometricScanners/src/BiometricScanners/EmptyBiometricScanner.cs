@@ -3,9 +3,7 @@ using StartupOfVerification = BiometricScanner.Types.VerificationStartup;
 
 namespace BiometricScanners
 {
-    public class
-
-        EmptyBiometricScanner : BiometricScanner, IBiometricScanner
+    public class EmptyBiometricScanner : BiometricScanner, IBiometricScanner
     {
         public override bool IsScannerEnabled => false;
 
